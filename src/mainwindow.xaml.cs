@@ -567,9 +567,12 @@ namespace E_Atttendance_2
             try
             {
                 int i = Convert.ToInt32(txtSearchLst.Text);
+                MemberList M = myAttendance.UnregMembers(i);
+                lstUnregAtt.DataContext = from m in M select m.MyAttendanceA;
             }
             catch
             {
+                lstUnregAtt.DataContext = unregList;
             }
         }
 

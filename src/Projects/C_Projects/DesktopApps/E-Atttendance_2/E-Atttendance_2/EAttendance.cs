@@ -1143,9 +1143,8 @@ namespace E_Atttendance_2
                         UnregAttChanged(batchcode, StateCode);
                     }
                 }
-
-                this.Dispatcher.Invoke(new Simple(setMemberLst));
             }
+            this.Dispatcher.Invoke(new Simple(setMemberLst));
             save();
             preStatlbl = Name1 + " Added";
             prelimStatus = progBarLen;
