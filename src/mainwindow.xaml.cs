@@ -42,6 +42,8 @@ namespace E_Atttendance_2
 
         void MyAttendance_NewDocCreated()
         {
+            calendarSelected = new DateTime();
+            MyCalendar.SelectedDate = null;
             this.Dispatcher.Invoke(new mySimple(InvalidateUnregistered));
             this.Dispatcher.Invoke(new mySimple(InvalidateBatchCombos));
             this.Dispatcher.Invoke(new mySimple(ClearNewMemberBoxes));
@@ -110,7 +112,7 @@ namespace E_Atttendance_2
         private void btnProgAddBatch_Clicked(object sender, RoutedEventArgs e)
         {
             short y = Convert.ToInt16(txtProgABYear.Text);
-            char b = Convert.ToChar(txtProgABBatch.Text);
+            char b = char.ToUpper(Convert.ToChar(txtProgABBatch.Text));
             byte s = Convert.ToByte(txtProgABStream.Text);
             myAttendance.AddBatch(y, b, s);
         }
@@ -217,14 +219,13 @@ namespace E_Atttendance_2
                         if (myAttendance.GotPassWord(p))
                         {
                             Marking = false;
-
+                            myAttendance.Warn("Adminstrative Access Granted", 0);
                         }
                         else
                         {
                             TabMarkAtt.IsSelected = true;
                         }
                         pk.passwordBox.Password = "";
-                        myAttendance.Warn("Adminstrative Access Granted", 0);
                     }
                 }
 
@@ -510,7 +511,7 @@ namespace E_Atttendance_2
                     StreamWriter myHand = new StreamWriter(f);
                     Member m = (Member)lstMemAtt.Items.GetItemAt(0);
                     myHand.WriteLine("******************************************************************************");
-                    myHand.WriteLine("Attendance record for " + m.MyAttendanceA.Arrival.ToShortDateString());
+                    myHand.WriteLine("Attendance record for " + calendarSelected.ToShortDateString());
                     myHand.WriteLine();
                     myHand.WriteLine();
                     myHand.Write("S/N;");
@@ -539,6 +540,8 @@ namespace E_Atttendance_2
 
         private void txtStateCode_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (txtStateCode.Text == "")
+                return;
             try
             {
                 int i = Convert.ToInt32(txtStateCode.Text);

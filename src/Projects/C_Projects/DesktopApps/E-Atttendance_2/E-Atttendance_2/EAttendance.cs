@@ -1388,8 +1388,8 @@ namespace E_Atttendance_2
             IEnumerable<XElement> FillTheRest = Mems;
             foreach (XElement fillA in FillTheRest)
             {
-                int LtC = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SLateComers).Value);
-                docChildren(ScurrAtt).Element(SDay).SetAttributeValue(SLateComers, LtC + 1);
+                int LtC = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SOthers).Value);
+                docChildren(ScurrAtt).Element(SDay).SetAttributeValue(SOthers, LtC + 1);
                 XAttribute AkXa = new XAttribute(SAkey, -1);
                 XAttribute CtXa = new XAttribute(SContent, "");
                 XAttribute STXa = new XAttribute(SStatus, SAbsent);
