@@ -111,10 +111,17 @@ namespace E_Atttendance_2
 
         private void btnProgAddBatch_Clicked(object sender, RoutedEventArgs e)
         {
-            short y = Convert.ToInt16(txtProgABYear.Text);
-            char b = char.ToUpper(Convert.ToChar(txtProgABBatch.Text));
-            byte s = Convert.ToByte(txtProgABStream.Text);
-            myAttendance.AddBatch(y, b, s);
+            try
+            {
+                short y = Convert.ToInt16(txtProgABYear.Text);
+                char b = char.ToUpper(Convert.ToChar(txtProgABBatch.Text));
+                byte s = Convert.ToByte(txtProgABStream.Text);
+                myAttendance.AddBatch(y, b, s);
+            }
+            catch (Exception S)
+            {
+                MessageBox.Show("Invalid inputs \n" + S.Message, "Error while Adding New Batch", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void cmbRegYear_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -143,21 +150,28 @@ namespace E_Atttendance_2
 
             if (!myAttendance.NextReady)
             {
-                int c = Convert.ToInt32(txtMemLag.Text);
-
-                saveDialog.Title = "Select where to save the Verification File for the New Attendance";
-                saveDialog.DefaultExt = ".txt";
-                saveDialog.Filter = "Text Files (*.txt)|*.txt|All Files (*.*)|*.*";
-                saveDialog.AddExtension = true;
-                if (File.Exists(saveDialog.FileName))
+                try
                 {
-                    string d = Path.GetDirectoryName(saveDialog.FileName);
-                    DateTime n = DateTime.Now;
-                    saveDialog.FileName = Path.Combine(d, "N" + n.Day + "" + n.Month + "" + n.Year.ToString().Substring(2));
+                    int c = Convert.ToInt32(txtMemLag.Text);
+
+                    saveDialog.Title = "Select where to save the Verification File for the New Attendance";
+                    saveDialog.DefaultExt = ".txt";
+                    saveDialog.Filter = "Text Files (*.txt)|*.txt|All Files (*.*)|*.*";
+                    saveDialog.AddExtension = true;
+                    if (File.Exists(saveDialog.FileName))
+                    {
+                        string d = Path.GetDirectoryName(saveDialog.FileName);
+                        DateTime n = DateTime.Now;
+                        saveDialog.FileName = Path.Combine(d, "N" + n.Day + "" + n.Month + "" + n.Year.ToString().Substring(2));
+                    }
+                    bool? r = saveDialog.ShowDialog();
+                    if (r == true)
+                        myAttendance.AddNxtAtt(c, saveDialog.FileName);
                 }
-                bool? r = saveDialog.ShowDialog();
-                if (r == true)
-                    myAttendance.AddNxtAtt(c, saveDialog.FileName);
+                catch (Exception S)
+                {
+                    MessageBox.Show("Invalid inputs \n" + S.Message, "Error while Creating Next Attendance", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
             else
                 myAttendance.Warn("Use the previously Created Attendance", 0);
@@ -277,29 +291,36 @@ namespace E_Atttendance_2
 
         private void btnMarkAttendance_Click(object sender, RoutedEventArgs e)
         {
-            Batch c = (Batch)cmbBatches.SelectedItem;
-            Stream HV;
-            if (radStream1.IsChecked == true)
+            try
             {
-                var y = from t in c.Content
-                        where t.Value == 1
-                        select t;
-                HV = y.First();
-            }
-            else if (radStream2.IsChecked == true)
-            {
-                var y = from t in c.Content
-                        where t.Value == 2
-                        select t;
-                HV = y.First();
-            }
-            else
-                throw new Exception();
+                Batch c = (Batch)cmbBatches.SelectedItem;
+                Stream HV;
+                if (radStream1.IsChecked == true)
+                {
+                    var y = from t in c.Content
+                            where t.Value == 1
+                            select t;
+                    HV = y.First();
+                }
+                else if (radStream2.IsChecked == true)
+                {
+                    var y = from t in c.Content
+                            where t.Value == 2
+                            select t;
+                    HV = y.First();
+                }
+                else
+                    throw new Exception();
 
-            myAttendance.MarkAttendance(HV.BatchCode, Convert.ToInt32(txtStateCode.Text), txtVerificationCode.Text);
-            InvalidateUnregistered();
-            txtStateCode.Text = "";
-            txtVerificationCode.Text = "";
+                myAttendance.MarkAttendance(HV.BatchCode, Convert.ToInt32(txtStateCode.Text), txtVerificationCode.Text);
+                InvalidateUnregistered();
+                txtStateCode.Text = "";
+                txtVerificationCode.Text = "";
+            }
+            catch (Exception S)
+            {
+                MessageBox.Show("Invalid inputs \n" + S.Message, "Error while Marking Attendance", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void BtnCloseAttendance_Click(object sender, RoutedEventArgs e)
@@ -435,9 +456,16 @@ namespace E_Atttendance_2
             bool? q =openDialog.ShowDialog();
             if (q == true)
             {
-                myAttendance.load(openDialog.FileName);
-                MISeeMem.IsChecked = false;
-                MISeeMem.IsChecked = true;
+                try
+                {
+                    myAttendance.load(openDialog.FileName);
+                    MISeeMem.IsChecked = false;
+                    MISeeMem.IsChecked = true;
+                }
+                catch (Exception S)
+                {
+                    MessageBox.Show("Cannot Open File \n" + S.Message, "Error while Opening File", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -497,7 +525,7 @@ namespace E_Atttendance_2
 
         private void MenuItem_Click_2(object sender, RoutedEventArgs e)
         {
-            if (lstMemAtt.Items.Count > 0)
+            if (lstMemAtt.Items.Count > 0 && lstMemAtt.DataContext == myAttendance.AttBDayLst)
             {
                 myAttendance.Warn("Writing To external", 0);
                 saveDialog.Title = "Where Do you want the new File to be saved";
@@ -529,7 +557,7 @@ namespace E_Atttendance_2
                         myHand.Write(m.SurName + " " + m.FirstName + ";");
                         myHand.Write(m.MyStreamA.EKNumber(m.StateCode) + ";");
                         myHand.Write(m.MyAttendanceA.verification + ";");
-                        myHand.Write(m.MyAttendanceA.Arrival.ToShortTimeString() + ";");
+                        myHand.Write(m.TimeInfor + ";");
                         myHand.WriteLine(m.Status);
                     }
                     myHand.Close();

@@ -153,7 +153,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                if (MyAttendanceA != null && MyAttendanceA.Arrival != null)
+                if (MyAttendanceA != null && MyAttendanceA.Arrival != new DateTime())
                     return MyAttendanceA.Arrival.ToShortTimeString();
                 else
                     return "";

@@ -86,7 +86,7 @@ namespace E_Atttendance_2
             {
                 appDocument = XDocument.Load(WorkingFileName);
             }
-            catch
+            catch (FileNotFoundException)
             {
                 CreateNewXdoc("EDU-ICT");
                 save(WorkingFileName);
@@ -883,8 +883,8 @@ namespace E_Atttendance_2
 
         public bool GotPassWord(string dea)
         {
-            int val = Convert.ToInt32(dea);
-            return GotPassWord2(val);
+            int val;
+            return int.TryParse(dea, out val) && GotPassWord2(val);
         }
 
         private void ResetBatchList()
@@ -1157,7 +1157,7 @@ namespace E_Atttendance_2
             if (prelimStatus == -1)
             {
                 prelimStatus = 0;
-                var s = from c in docChildren(SBatches).Descendants(SStream) where (c.Attribute(SValue).Value == Stream.ToString()) && (c.Parent.Attribute(SValue).Value == Batch.ToString()) && (c.Parent.Parent.Attribute(SValue).Value == year.ToString()) && (Convert.ToInt32(c.Attribute(SBatchCode).Value) < Convert.ToInt32(docElement.Attribute(SBatchCount).Value)) select c;
+                var s = from c in docChildren(SBatches).Descendants(SStream) where (c.Attribute(SValue).Value == Stream.ToString()) && (c.Parent.Attribute(SValue).Value == Batch.ToString().ToUpper()) && (c.Parent.Parent.Attribute(SValue).Value == year.ToString()) && (Convert.ToInt32(c.Attribute(SBatchCode).Value) < Convert.ToInt32(docElement.Attribute(SBatchCount).Value)) select c;
                 if (s.Count() == 0)
                 {
                     CurrStatLbl = "Adding A New Batch";
@@ -1208,7 +1208,7 @@ namespace E_Atttendance_2
             bval = new XAttribute(SValue, Batch.ToString().ToUpper());
             BatchParent = new XElement(SBatch, bval);
             first = true;
-            soos = from c in year_E.Elements() where (c.Attribute(SValue).Value == Batch.ToString()) select c;
+            soos = from c in year_E.Elements() where (c.Attribute(SValue).Value == Batch.ToString().ToUpper()) select c;
             foreach (XElement HiHi in soos)
             {
                 if (first)
@@ -1413,25 +1413,34 @@ namespace E_Atttendance_2
             if (prelimStatus == -1)
             {
                 prelimStatus = 0;
-                if (!AttPreExist(stateCode, BatchCode))
+                try
                 {
-                    if (Verify(VerificationCode))
+                    if (!AttPreExist(stateCode, BatchCode))
                     {
-                        CurrStatLbl = "Mark Attendance";
-                        ProgBarVisible = Visibility.Visible;
-                        delMA rv = new delMA(lenMarkAttendance);
-                        currentWork = rv.BeginInvoke(BatchCode, stateCode, VerificationCode, null, null);
+                        if (Verify(VerificationCode))
+                        {
+                            CurrStatLbl = "Mark Attendance";
+                            ProgBarVisible = Visibility.Visible;
+                            delMA rv = new delMA(lenMarkAttendance);
+                            currentWork = rv.BeginInvoke(BatchCode, stateCode, VerificationCode, null, null);
+                        }
+                        else
+                        {
+                            Warning = "Wrong Verification Code";
+                            warningCount = 0;
+                            prelimStatus = -1;
+                        }
                     }
                     else
                     {
-                        Warning = "Wrong Verification Code";
+                        Warning = "This Member has been Marked";
                         warningCount = 0;
                         prelimStatus = -1;
                     }
                 }
-                else
+                catch (Exception S)
                 {
-                    Warning = "This Member has been Marked";
+                    Warning = S.Message;
                     warningCount = 0;
                     prelimStatus = -1;
                 }
