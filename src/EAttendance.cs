@@ -553,9 +553,9 @@ namespace E_Atttendance_2
         public MemberList UnregMembers(int statecode)
         {
             MemberList toreturn;
-            IEnumerable<Member> stepup = from c in UnregMembers() where (c.StateCode == statecode) select c;
+            IEnumerable<Member> matches = from c in UnregMembers() where (c.StateCode == statecode) select c;
             toreturn = new MemberList();
-            foreach (Member g in stepup)
+            foreach (Member g in matches)
             {
                 toreturn.Add(g);
             }
@@ -565,9 +565,9 @@ namespace E_Atttendance_2
         public MemberList EkNumMembers(int stateCode)
         {
             MemberList toreturn;
-            IEnumerable<Member> stepup = from c in CurrMembers() where (c.StateCode == stateCode) select c;
+            IEnumerable<Member> matches = from c in CurrMembers() where (c.StateCode == stateCode) select c;
             toreturn = new MemberList();
-            foreach (Member g in stepup)
+            foreach (Member g in matches)
             {
                 toreturn.Add(g);
             }
@@ -781,8 +781,8 @@ namespace E_Atttendance_2
 
         private string getVerification(int Akey)
         {
-            List<XElement> stepup = new List<XElement>(docChildren(ScurrAtt).Element(SDay).Elements(SV));
-            return stepup[Akey].Attribute(SValue).Value;
+            List<XElement> codes = new List<XElement>(docChildren(ScurrAtt).Element(SDay).Elements(SV));
+            return codes[Akey].Attribute(SValue).Value;
         }
 
         private bool Verify(string Verification)
@@ -802,7 +802,7 @@ namespace E_Atttendance_2
                 throw new Exception("Activate the Attendance first");
         }
 
-        private bool GotPassWord2(int val)
+        private bool GotPassWord(int val)
         {
             XElement dd = docChildren(SNextAtt);
             if (CurrentOngoing)
@@ -811,8 +811,8 @@ namespace E_Atttendance_2
             }
             else
                 dd = dd.Element(SDay);
-            int Gotted = ToBase(dd.Attribute(SPassword).Value);
-            if (Gotted == val)
+            int expected = ToBase(dd.Attribute(SPassword).Value);
+            if (expected == val)
                 return true;
             else
                 return false;
@@ -867,13 +867,13 @@ namespace E_Atttendance_2
             {
                 throw new Exception("This person has not been registered");
             }
-            IEnumerable<XElement> doum = from c in docChildren(ScurrAtt).Descendants(SValue) where (c.Attribute(SStateCode).Value == stateCode.ToString()) && (GetBatch(Convert.ToInt32(c.Attribute(SBatchCode).Value)).ToLongString() == GetBatch(BatchCode).ToLongString()) select c;
-            if (doum.Count()==1)
+            IEnumerable<XElement> unregValues = from c in docChildren(ScurrAtt).Descendants(SValue) where (c.Attribute(SStateCode).Value == stateCode.ToString()) && (GetBatch(Convert.ToInt32(c.Attribute(SBatchCode).Value)).ToLongString() == GetBatch(BatchCode).ToLongString()) select c;
+            if (unregValues.Count()==1)
             {
-                XElement bum = doum.First();
-                bum.Parent.SetAttributeValue(SNameKey, NK);
-                DateTime toreturn = Convert.ToDateTime(bum.Parent.Attribute(STime).Value);
-                bum.Remove();
+                XElement unregValue = unregValues.First();
+                unregValue.Parent.SetAttributeValue(SNameKey, NK);
+                DateTime toreturn = Convert.ToDateTime(unregValue.Parent.Attribute(STime).Value);
+                unregValue.Remove();
                 save();
                 return toreturn;
             }
@@ -881,10 +881,10 @@ namespace E_Atttendance_2
                 throw new Exception("Just one Instance of this could not be found biko");
         }
 
-        public bool GotPassWord(string dea)
+        public bool GotPassWord(string password)
         {
             int val;
-            return int.TryParse(dea, out val) && GotPassWord2(val);
+            return int.TryParse(password, out val) && GotPassWord(val);
         }
 
         private void ResetBatchList()
@@ -983,15 +983,15 @@ namespace E_Atttendance_2
         {
             if ((NameKey != -1) && (DayKey < DayCount) && (NameKey < NameCount))
             {
-                var ashh = from c in docChildren(Smembers).Descendants(SMemAtt) where (Convert.ToInt32(c.Attribute(SDkey).Value) == DayKey) && (Convert.ToInt32(c.Parent.Attribute(SNameKey).Value) == NameKey) select c;
-                if (ashh.Count() == 1)
+                var records = from c in docChildren(Smembers).Descendants(SMemAtt) where (Convert.ToInt32(c.Attribute(SDkey).Value) == DayKey) && (Convert.ToInt32(c.Parent.Attribute(SNameKey).Value) == NameKey) select c;
+                if (records.Count() == 1)
                 {
-                    return new Attendance(ashh.First());
+                    return new Attendance(records.First());
                 }
-                ashh = from c in docElement.Descendants(SAttendance) where (Convert.ToInt32(c.Parent.Element(SDay).Attribute(SDkey).Value) == DayKey) && (Convert.ToInt32(c.Attribute(SNameKey).Value) == NameKey) select c;
-                if (ashh.Count() == 1)
+                records = from c in docElement.Descendants(SAttendance) where (Convert.ToInt32(c.Parent.Element(SDay).Attribute(SDkey).Value) == DayKey) && (Convert.ToInt32(c.Attribute(SNameKey).Value) == NameKey) select c;
+                if (records.Count() == 1)
                 {
-                    return new Attendance(ashh.First());
+                    return new Attendance(records.First());
                 }
                 throw new Exception("Does not Exist");
             }
@@ -1002,13 +1002,13 @@ namespace E_Atttendance_2
         {
             IEnumerable<XElement> KeyDays = from c in docElement.Descendants(SDay) where (c.Parent.Name != SNextAtt) && (Convert.ToDateTime(c.Attribute(SDate).Value).Date == toget.Date) select c;
             int count=0;
-            int Konsol = 0;
-            foreach (XElement goo in KeyDays)
+            int dayKey = 0;
+            foreach (XElement day in KeyDays)
             {
                 count++;
                 if (count == 1)
                 {
-                    Konsol = Convert.ToInt32(goo.Attribute(SDkey).Value);
+                    dayKey = Convert.ToInt32(day.Attribute(SDkey).Value);
                 }
                 else
                 {
@@ -1019,7 +1019,7 @@ namespace E_Atttendance_2
             {
                 throw new Exception("There must exist one instance of the date presented");
             }
-            return Konsol;
+            return dayKey;
         }
 
         public void Warn(string msg,int count)
@@ -1046,8 +1046,8 @@ namespace E_Atttendance_2
                 {
                     CurrStatLbl = "Starting LateComers";
                     ProgBarVisible = Visibility.Visible;
-                    Simple prep = new Simple(lenStartLateComer);
-                    currentWork = prep.BeginInvoke(null, null);
+                    Simple work = new Simple(lenStartLateComer);
+                    currentWork = work.BeginInvoke(null, null);
                 }
                 else
                 {
@@ -1086,8 +1086,8 @@ namespace E_Atttendance_2
                 {
                     CurrStatLbl = "Adding A New Member";
                     ProgBarVisible = Visibility.Visible;
-                    delANM prep = new delANM(lenAddMember);
-                    currentWork = prep.BeginInvoke(SurName, Name1, NameO, phoneNumber, StateCode, batchcode,null,null);                 
+                    delANM work = new delANM(lenAddMember);
+                    currentWork = work.BeginInvoke(SurName, Name1, NameO, phoneNumber, StateCode, batchcode,null,null);                 
                 }
                 else
                 {
@@ -1132,8 +1132,8 @@ namespace E_Atttendance_2
 
             if (CurrentOngoing)
             {
-                IEnumerable<XElement> YPYP = from c in UnregisteredAtt where (c.Element(SValue).Attribute(SStateCode).Value == StateCode.ToString()) && (GetBatch(Convert.ToInt32(c.Element(SValue).Attribute(SBatchCode).Value)).ToLongString() == GetBatch(batchcode).ToLongString()) select c;
-                if (YPYP.Count() == 1)
+                IEnumerable<XElement> unregAtt = from c in UnregisteredAtt where (c.Element(SValue).Attribute(SStateCode).Value == StateCode.ToString()) && (GetBatch(Convert.ToInt32(c.Element(SValue).Attribute(SBatchCode).Value)).ToLongString() == GetBatch(batchcode).ToLongString()) select c;
+                if (unregAtt.Count() == 1)
                 {
                     DateTime h = MarkRegistered(StateCode, batchcode);
                     Crtd.SetValue(h);
@@ -1162,8 +1162,8 @@ namespace E_Atttendance_2
                 {
                     CurrStatLbl = "Adding A New Batch";
                     ProgBarVisible = Visibility.Visible;
-                    delANB evl = new delANB(lenAddBatch);
-                    currentWork = evl.BeginInvoke(year, Batch, Stream, null,null);                  
+                    delANB work = new delANB(lenAddBatch);
+                    currentWork = work.BeginInvoke(year, Batch, Stream, null,null);                  
                 }
                 else
                 {
@@ -1183,17 +1183,16 @@ namespace E_Atttendance_2
         {
             XElement BatchParent = docChildren(SBatches);
             XElement year_E = new XElement(SYear, new XAttribute(SValue, year));
-            XElement batch_E;
-            XElement batchcode_E;
+            XElement stream_E;
             XAttribute bval = new XAttribute(SValue, year);
             bool first = true;
 
-            var soos = from c in BatchParent.Elements() where (c.Attribute(SValue).Value == year.ToString()) select c;
-            foreach (XElement HiHi in soos)
+            var matches = from c in BatchParent.Elements() where (c.Attribute(SValue).Value == year.ToString()) select c;
+            foreach (XElement existing in matches)
             {
                 if (first)
                 {
-                    year_E = HiHi;
+                    year_E = existing;
                     first = false;
                 }
                 else
@@ -1208,12 +1207,12 @@ namespace E_Atttendance_2
             bval = new XAttribute(SValue, Batch.ToString().ToUpper());
             BatchParent = new XElement(SBatch, bval);
             first = true;
-            soos = from c in year_E.Elements() where (c.Attribute(SValue).Value == Batch.ToString().ToUpper()) select c;
-            foreach (XElement HiHi in soos)
+            matches = from c in year_E.Elements() where (c.Attribute(SValue).Value == Batch.ToString().ToUpper()) select c;
+            foreach (XElement existing in matches)
             {
                 if (first)
                 {
-                    BatchParent = HiHi;
+                    BatchParent = existing;
                     first = false;
                 }
                 else
@@ -1227,13 +1226,13 @@ namespace E_Atttendance_2
             }
             bval = new XAttribute(SValue, Stream);
             XAttribute bcodeVal = new XAttribute(SBatchCode, BatchCount);
-            batch_E = new XElement(SStream, bval, bcodeVal);
+            stream_E = new XElement(SStream, bval, bcodeVal);
             first = true;
-            soos = from c in BatchParent.Elements() where (c.Attribute(SValue).Value == Stream.ToString()) select c;
-            foreach (XElement HiHi in soos)
+            matches = from c in BatchParent.Elements() where (c.Attribute(SValue).Value == Stream.ToString()) select c;
+            foreach (XElement existing in matches)
             {
-                int arb = Convert.ToInt32(HiHi.Attribute(SBatchCode).Value);
-                if ((first) && (arb < BatchCount) && (arb >= 0))
+                int batchCode = Convert.ToInt32(existing.Attribute(SBatchCode).Value);
+                if ((first) && (batchCode < BatchCount) && (batchCode >= 0))
                 {
                     first = false;
                 }
@@ -1246,7 +1245,7 @@ namespace E_Atttendance_2
             {
                 throw new DuplicateWaitObjectException("This batch Information exist before \n You can't be allowed to duplicate it");
             }
-            BatchParent.Add(batch_E);
+            BatchParent.Add(stream_E);
             docElement.SetAttributeValue(SBatchCount, BatchCount + 1);
             this.Dispatcher.Invoke(new Simple(ResetBatchList));
             save();
@@ -1269,8 +1268,8 @@ namespace E_Atttendance_2
                         {
                             CurrStatLbl = "Activating Next Attendance";
                             ProgBarVisible = Visibility.Visible;
-                            Simple vod = new Simple(lenActivateNxtAtt);
-                            currentWork = vod.BeginInvoke(null, null);
+                            Simple work = new Simple(lenActivateNxtAtt);
+                            currentWork = work.BeginInvoke(null, null);
                         }
                         else
                         {
@@ -1305,12 +1304,12 @@ namespace E_Atttendance_2
             XElement curr = docChildren(ScurrAtt);
             curr.Add(new XElement(docChildren(SNextAtt).Element(SDay)));
             docChildren(SNextAtt).Element(SDay).Remove();
-            XElement Idos = curr.Element(SDay);
-            Idos.SetAttributeValue(SDate, DateTime.Now);
-            Idos.SetAttributeValue(SPunctual, 0);
-            Idos.SetAttributeValue(SLateComers, 0);
-            Idos.SetAttributeValue(SOthers, 0);
-            Idos.SetAttributeValue(SLastModified, DateTime.Now);
+            XElement day = curr.Element(SDay);
+            day.SetAttributeValue(SDate, DateTime.Now);
+            day.SetAttributeValue(SPunctual, 0);
+            day.SetAttributeValue(SLateComers, 0);
+            day.SetAttributeValue(SOthers, 0);
+            day.SetAttributeValue(SLastModified, DateTime.Now);
             save();
             if (NxtAttActivated != null)
                 NxtAttActivated();
@@ -1329,8 +1328,8 @@ namespace E_Atttendance_2
                     {
                         CurrStatLbl = "Closing Current Attendance";
                         ProgBarVisible = Visibility.Visible;
-                        Simple opk = new Simple(lenCloseAttendance);
-                        currentWork = opk.BeginInvoke(null, null);                      
+                        Simple work = new Simple(lenCloseAttendance);
+                        currentWork = work.BeginInvoke(null, null);                      
                     }
                     else
                     {
@@ -1388,8 +1387,8 @@ namespace E_Atttendance_2
             IEnumerable<XElement> FillTheRest = Mems;
             foreach (XElement fillA in FillTheRest)
             {
-                int LtC = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SOthers).Value);
-                docChildren(ScurrAtt).Element(SDay).SetAttributeValue(SOthers, LtC + 1);
+                int others = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SOthers).Value);
+                docChildren(ScurrAtt).Element(SDay).SetAttributeValue(SOthers, others + 1);
                 XAttribute AkXa = new XAttribute(SAkey, -1);
                 XAttribute CtXa = new XAttribute(SContent, "");
                 XAttribute STXa = new XAttribute(SStatus, SAbsent);
@@ -1421,8 +1420,8 @@ namespace E_Atttendance_2
                         {
                             CurrStatLbl = "Mark Attendance";
                             ProgBarVisible = Visibility.Visible;
-                            delMA rv = new delMA(lenMarkAttendance);
-                            currentWork = rv.BeginInvoke(BatchCode, stateCode, VerificationCode, null, null);
+                            delMA work = new delMA(lenMarkAttendance);
+                            currentWork = work.BeginInvoke(BatchCode, stateCode, VerificationCode, null, null);
                         }
                         else
                         {
@@ -1458,7 +1457,7 @@ namespace E_Atttendance_2
             XElement Person;
             int NK = GetNameKey(stateCode, BatchCode);
             int Akk = Convert.ToInt32(CurAtt.Attribute(SAkeyCount).Value);
-            XAttribute bathCode = new XAttribute(SNameKey, NK);
+            XAttribute nameKey = new XAttribute(SNameKey, NK);
             XAttribute akey = new XAttribute(SAkey, Akk);
             XAttribute verification = new XAttribute(SVerification, VerificationCode);
             XAttribute time = new XAttribute(STime, DateTime.Now);
@@ -1479,7 +1478,7 @@ namespace E_Atttendance_2
                 CurAtt.Element(SDay).SetAttributeValue(SPunctual, yy + 1);
             }
 
-            Person = new XElement(SAttendance, bathCode, akey, verification, time, content, status);
+            Person = new XElement(SAttendance, nameKey, akey, verification, time, content, status);
             CurAtt.SetAttributeValue(SAkeyCount, Akk + 1);
             CurAtt.Add(Person);
             prelimStatus = Convert.ToInt32((progBarLen / 4) * 3);
@@ -1511,8 +1510,8 @@ namespace E_Atttendance_2
                     CurrStatLbl = "Creating Next Attendance";
                     prelimStatus = 0;
                     ProgBarVisible = Visibility.Visible;
-                    delANA ae = new delANA(lenAddNxtAtt);
-                    currentWork = ae.BeginInvoke(MemLag, OutFileName, null,null);                   
+                    delANA work = new delANA(lenAddNxtAtt);
+                    currentWork = work.BeginInvoke(MemLag, OutFileName, null,null);                   
                 }
                 else
                 {
@@ -1530,18 +1529,18 @@ namespace E_Atttendance_2
 
         private void lenAddNxtAtt(int MemLag, string OutFileName)
         {
-            FileStream ww = new FileStream(OutFileName, FileMode.Create);
-            StreamWriter ww2 = new StreamWriter(ww);
+            FileStream file = new FileStream(OutFileName, FileMode.Create);
+            StreamWriter writer = new StreamWriter(file);
 
-            ww2.WriteLine("Attendance created on this day " + DateTime.Now.Date.ToLongDateString() + " @ " + DateTime.Now.ToLongTimeString());
-            ww2.WriteLine("*********************************************************************************************************************************");
-            ww2.WriteLine("Attendance " + DayCount);
-            ww2.Write(SPassword + " ");
+            writer.WriteLine("Attendance created on this day " + DateTime.Now.Date.ToLongDateString() + " @ " + DateTime.Now.ToLongTimeString());
+            writer.WriteLine("*********************************************************************************************************************************");
+            writer.WriteLine("Attendance " + DayCount);
+            writer.Write(SPassword + " ");
 
             string prt = GenNewVCode(passlen);
-            ww2.WriteLine(ToBase(prt));
-            ww2.WriteLine();
-            ww2.WriteLine();
+            writer.WriteLine(ToBase(prt));
+            writer.WriteLine();
+            writer.WriteLine();
             prelimStatus = Convert.ToInt32((0.05) * progBarLen);
             int code_len = 5; //code_len should be more than 2 i.e the 62^2
             XAttribute password = new XAttribute(SPassword, prt);
@@ -1570,11 +1569,11 @@ namespace E_Atttendance_2
                 prt = GenNewVCode(code_len);
                 theirDay = new XElement(SV, new XAttribute(SValue, prt));
                 day.Add(theirDay);
-                ww2.WriteLine(i + ".) ------ " + prt);
+                writer.WriteLine(i + ".) ------ " + prt);
                 prelimStatus = Convert.ToInt32(((0.1) * progBarLen) + ((i + 1) / (MemLag + MCount)) * (progBarLen) * 9 / 10.0);
             }
             save();
-            ww2.Close();
+            writer.Close();
             preStatlbl = "Next Attendance Created";
             prelimStatus = progBarLen;
         }
