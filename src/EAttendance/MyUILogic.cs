@@ -24,17 +24,17 @@ namespace E_Atttendance_2
     public class BatchList : ObservableCollection<Batch>
     {
 
-        public BatchList(IEnumerable<Batch> mem)
+        public BatchList(IEnumerable<Batch> batches)
         {
-            foreach (var ds in mem)
+            foreach (var ds in batches)
             {
                 Add(ds);
             }
         }
 
-        public BatchList(IEnumerable<XElement> my,short year)
+        public BatchList(IEnumerable<XElement> batches,short year)
         {
-            foreach (var ds in my)
+            foreach (var ds in batches)
             {
                 Add(new Batch(ds, year));
             }
@@ -47,9 +47,9 @@ namespace E_Atttendance_2
 
     public class StreamList : ObservableCollection<Stream>
     {
-        public StreamList(IEnumerable<XElement> my, short yr, char btch)
+        public StreamList(IEnumerable<XElement> streams, short yr, char btch)
         {
-            foreach (var ds in my)
+            foreach (var ds in streams)
             {
                 Add(new Stream(ds, yr, btch));
             }
@@ -58,9 +58,9 @@ namespace E_Atttendance_2
 
     public class MemberList : ObservableCollection<Member>
     {
-        public MemberList(IEnumerable<XElement> tay)
+        public MemberList(IEnumerable<XElement> members)
         {
-            foreach (var ds in tay)
+            foreach (var ds in members)
             {
                 if(Convert.ToBoolean(ds.Attribute(EAttendance.SStillMem).Value))
                 {
@@ -77,9 +77,9 @@ namespace E_Atttendance_2
 
     public class AttendanceList : ObservableCollection<Attendance>
     {
-        public AttendanceList(IEnumerable<XElement> yu)
+        public AttendanceList(IEnumerable<XElement> attendances)
         {
-            foreach (var ds in yu)
+            foreach (var ds in attendances)
             {
                 Add(new Attendance(ds));
             }
@@ -223,7 +223,7 @@ namespace E_Atttendance_2
 
     public class Attendance
     {
-        private string tosting;
+        private string ekNumber;
 
         public int NameKey { get; set; }
 
@@ -253,7 +253,7 @@ namespace E_Atttendance_2
                 if (Mystream != null)
                     return Mystream.EKNumber(StateCode);
                 else
-                    return tosting;
+                    return ekNumber;
             }
             
         }
@@ -290,22 +290,22 @@ namespace E_Atttendance_2
 
                 if (inp.HasElements)
                 {
-                    string batchcodee = inp.Element(EAttendance.SValue).Attribute(EAttendance.SBatchCode).Value; 
-                    string addr = inp.Element(EAttendance.SValue).Attribute(EAttendance.SStateCode).Value;
-                    var comr = from ds in inp.Document.Element(EAttendance.SEAttendance).Descendants(EAttendance.SStream)
-                                                 where ds.Attribute(EAttendance.SBatchCode).Value == batchcodee
+                    string batchCode = inp.Element(EAttendance.SValue).Attribute(EAttendance.SBatchCode).Value; 
+                    string stateCode = inp.Element(EAttendance.SValue).Attribute(EAttendance.SStateCode).Value;
+                    var streams = from ds in inp.Document.Element(EAttendance.SEAttendance).Descendants(EAttendance.SStream)
+                                                 where ds.Attribute(EAttendance.SBatchCode).Value == batchCode
                                                  select ds;
 
-                    XElement klm = comr.First();
+                    XElement stream = streams.First();
 
-                    StateCode = Convert.ToInt32(addr);
-                    while (addr.Length < 4)
+                    StateCode = Convert.ToInt32(stateCode);
+                    while (stateCode.Length < 4)
                     {
-                        addr = "0" + addr;
+                        stateCode = "0" + stateCode;
                     }
 
-                    BatchCode = Convert.ToInt32(batchcodee);
-                    tosting = "EK/" + klm.Parent.Parent.Attribute(EAttendance.SValue).Value.Substring(2) + klm.Parent.Attribute(EAttendance.SValue).Value + "/" + addr;
+                    BatchCode = Convert.ToInt32(batchCode);
+                    ekNumber = "EK/" + stream.Parent.Parent.Attribute(EAttendance.SValue).Value.Substring(2) + stream.Parent.Attribute(EAttendance.SValue).Value + "/" + stateCode;
                 }
             }
 
