@@ -7,7 +7,7 @@ namespace E_Atttendance_2
     /// </summary>
     public partial class PasswordManager : Window
     {
-        public EAttendance juli;
+        public EAttendance attendance;
         public string pass;
 
         public PasswordManager()
@@ -17,7 +17,7 @@ namespace E_Atttendance_2
 
         public void setLabel()
         {
-            pass = juli.getCodeToConv();
+            pass = attendance.getCodeToConv();
             textBlock.Text = pass;
         }
 

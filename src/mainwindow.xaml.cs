@@ -182,7 +182,7 @@ namespace E_Atttendance_2
             if (TabProgrammer.IsSelected)
             {
                 PasswordManager pm = new PasswordManager();
-                pm.juli = myAttendance;
+                pm.attendance = myAttendance;
                 pm.setLabel();
                 bool? res = pm.ShowDialog();
                 if (res == true)
@@ -294,25 +294,25 @@ namespace E_Atttendance_2
             try
             {
                 Batch c = (Batch)cmbBatches.SelectedItem;
-                Stream HV;
+                Stream stream;
                 if (radStream1.IsChecked == true)
                 {
                     var y = from t in c.Content
                             where t.Value == 1
                             select t;
-                    HV = y.First();
+                    stream = y.First();
                 }
                 else if (radStream2.IsChecked == true)
                 {
                     var y = from t in c.Content
                             where t.Value == 2
                             select t;
-                    HV = y.First();
+                    stream = y.First();
                 }
                 else
                     throw new Exception();
 
-                myAttendance.MarkAttendance(HV.BatchCode, Convert.ToInt32(txtStateCode.Text), txtVerificationCode.Text);
+                myAttendance.MarkAttendance(stream.BatchCode, Convert.ToInt32(txtStateCode.Text), txtVerificationCode.Text);
                 InvalidateUnregistered();
                 txtStateCode.Text = "";
                 txtVerificationCode.Text = "";
@@ -432,7 +432,7 @@ namespace E_Atttendance_2
             }
         }
 
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void MICreateNew_Click(object sender, RoutedEventArgs e)
         {
             saveDialog.Title = "Where Do you want the new File to be saved";
             saveDialog.DefaultExt = ".nyscds";
@@ -448,7 +448,7 @@ namespace E_Atttendance_2
         
         }
 
-        private void MenuItem_Click_1(object sender, RoutedEventArgs e)
+        private void MIOpenFile_Click(object sender, RoutedEventArgs e)
         {
             openDialog.Title = "Open The Attendance File To Be Loaded";
             openDialog.DefaultExt = ".nyscds";
@@ -523,7 +523,7 @@ namespace E_Atttendance_2
             filter();
         }
 
-        private void MenuItem_Click_2(object sender, RoutedEventArgs e)
+        private void MIExportList_Click(object sender, RoutedEventArgs e)
         {
             if (lstMemAtt.Items.Count > 0 && lstMemAtt.DataContext == myAttendance.AttBDayLst)
             {
