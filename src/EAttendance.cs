@@ -305,15 +305,13 @@ namespace E_Atttendance_2
             get
             {
                 List<DateTime> Days = new List<DateTime>();
-                DateTime tdt;
 
                 // Let us take note that all days *Tags* if they have parent as NextAtt element...., there should be none of those for this property to be correct
                 var dd = from c in docElement.Descendants(SDay) where (c.Parent.Name != SNextAtt) select c;
 
                 foreach (XElement d in dd)
                 {
-                    tdt = Convert.ToDateTime(d.Attribute(SDate).Value).Date;
-                    Days.Add(tdt);
+                    Days.Add(Convert.ToDateTime(d.Attribute(SDate).Value).Date);
                 }
                 return Days;
             }
@@ -338,9 +336,7 @@ namespace E_Atttendance_2
             {
                 if (CurrentOngoing)
                 {
-                    XElement DayTag = docChildren(ScurrAtt).Element(SDay);
-                    DateTime Toreturn = Convert.ToDateTime(DayTag.Attribute(SDate).Value);
-                    return Toreturn;
+                    return Convert.ToDateTime(docChildren(ScurrAtt).Element(SDay).Attribute(SDate).Value);
                 }
                 else
                 {
@@ -353,8 +349,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                string toreturn = docElement.Attribute(SCDSName).Value;
-                return toreturn;
+                return docElement.Attribute(SCDSName).Value;
             }
         }
 
@@ -362,8 +357,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                int toreturn = Convert.ToInt32(docElement.Attribute(SNameCount).Value);
-                return toreturn;
+                return Convert.ToInt32(docElement.Attribute(SNameCount).Value);
             }
         }
 
@@ -371,8 +365,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                int toreturn = Convert.ToInt32(docElement.Attribute(SDayCount).Value);
-                return toreturn;
+                return Convert.ToInt32(docElement.Attribute(SDayCount).Value);
             }
         }
 
@@ -380,8 +373,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                int toreturn = Convert.ToInt32(docElement.Attribute(SBatchCount).Value);
-                return toreturn;
+                return Convert.ToInt32(docElement.Attribute(SBatchCount).Value);
             }
         }
 
@@ -398,8 +390,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                int toreturn = Convert.ToInt32(docChildren(ScurrAtt).Attribute(SAkeyCount).Value);
-                return toreturn;
+                return Convert.ToInt32(docChildren(ScurrAtt).Attribute(SAkeyCount).Value);
             }
         }
 
@@ -450,8 +441,7 @@ namespace E_Atttendance_2
             {
                 if (CurrentOngoing)
                 {
-                    IEnumerable<XElement> attDecendants = from c in docChildren(ScurrAtt).Elements(SAttendance) where (c.HasElements) select c;
-                    return attDecendants;
+                    return from c in docChildren(ScurrAtt).Elements(SAttendance) where (c.HasElements) select c;
                 }
                 else
                     return docChildren(ScurrAtt).Elements(SAttendance);
@@ -462,8 +452,7 @@ namespace E_Atttendance_2
         {
             get
             {
-                IEnumerable<XElement> attDecendants = docChildren(ScurrAtt).Descendants(SValue);
-                return attDecendants.Count();
+                return docChildren(ScurrAtt).Descendants(SValue).Count();
             }
         }
 
@@ -1117,9 +1106,9 @@ namespace E_Atttendance_2
             XAttribute Lstm = new XAttribute(SLastModified, DateTime.Now);
             XAttribute StiMem = new XAttribute(SStillMem, true);
             person = new XElement(SMember, SName, FName, ONames, PhNumber, Stcode, NK, BatchC, Crtd, Lstm, StiMem);
-            prelimStatus = Convert.ToInt32((progBarLen / 3) * 1);
+            prelimStatus = progBarLen / 3;
             IEnumerable<XElement> CheckUp = from c in docChildren(Smembers).Elements() where (Convert.ToBoolean(c.Attribute(SStillMem).Value)) && (c.Attribute(SStateCode).Value == StateCode.ToString()) && (c.Attribute(SBatchCode).Value == batchcode.ToString()) select c;
-            prelimStatus = Convert.ToInt32((progBarLen / 3) * 2);
+            prelimStatus = (progBarLen / 3) * 2;
             if (CheckUp.Count() == 0)
             {
                 docChildren(Smembers).Add(person);
@@ -1184,7 +1173,7 @@ namespace E_Atttendance_2
             XElement BatchParent = docChildren(SBatches);
             XElement year_E = new XElement(SYear, new XAttribute(SValue, year));
             XElement stream_E;
-            XAttribute bval = new XAttribute(SValue, year);
+            XAttribute bval;
             bool first = true;
 
             var matches = from c in BatchParent.Elements() where (c.Attribute(SValue).Value == year.ToString()) select c;
@@ -1354,7 +1343,6 @@ namespace E_Atttendance_2
 
         private void lenCloseAttendance()
         {
-            XElement CurD = docChildren(ScurrAtt).Element(SDay);
             int DayKey = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SDkey).Value);
             IEnumerable<XElement> pls = from c in docChildren(Smembers).Elements(SMember) where (Convert.ToBoolean(c.Attribute(SStillMem).Value)) select c;
             List<XElement> Mems = new List<XElement>(pls);
@@ -1384,8 +1372,7 @@ namespace E_Atttendance_2
                         throw new Exception("Duplication of member NameKey is not Allowed");
                     }
             }
-            IEnumerable<XElement> FillTheRest = Mems;
-            foreach (XElement fillA in FillTheRest)
+            foreach (XElement fillA in Mems)
             {
                 int others = Convert.ToInt32(docChildren(ScurrAtt).Element(SDay).Attribute(SOthers).Value);
                 docChildren(ScurrAtt).Element(SDay).SetAttributeValue(SOthers, others + 1);
@@ -1463,7 +1450,7 @@ namespace E_Atttendance_2
             XAttribute time = new XAttribute(STime, DateTime.Now);
             XAttribute content = new XAttribute(SContent, "");
             XAttribute status;
-            prelimStatus = Convert.ToInt32((progBarLen / 4) * 1);
+            prelimStatus = progBarLen / 4;
             if (Late)
             {
                 status = new XAttribute(SStatus, SLate);
@@ -1481,7 +1468,7 @@ namespace E_Atttendance_2
             Person = new XElement(SAttendance, nameKey, akey, verification, time, content, status);
             CurAtt.SetAttributeValue(SAkeyCount, Akk + 1);
             CurAtt.Add(Person);
-            prelimStatus = Convert.ToInt32((progBarLen / 4) * 3);
+            prelimStatus = (progBarLen / 4) * 3;
             if (NK == -1)
             {
                 XAttribute batchCode = new XAttribute(SBatchCode, BatchCode);

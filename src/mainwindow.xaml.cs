@@ -229,8 +229,7 @@ namespace E_Atttendance_2
                     }
                     else
                     {
-                        string p = pk.passwordBox.Password;
-                        if (myAttendance.GotPassWord(p))
+                        if (myAttendance.GotPassWord(pk.passwordBox.Password))
                         {
                             Marking = false;
                             myAttendance.Warn("Adminstrative Access Granted", 0);
@@ -268,8 +267,7 @@ namespace E_Atttendance_2
                 {
                     try
                     {
-                        string pp = p.passwordBox.Password;
-                        if (myAttendance.GotPassWord(pp))
+                        if (myAttendance.GotPassWord(p.passwordBox.Password))
                         {
                             myAttendance.ActivateNxtAtt();
                         }
@@ -395,8 +393,7 @@ namespace E_Atttendance_2
             {
                 DateTime d1 = b.AddDays(1);
                 CalendarDateRange c2;
-                DateTime maxValue = DateTime.MaxValue;
-                c2 = new CalendarDateRange(d1, maxValue.Date);
+                c2 = new CalendarDateRange(d1, DateTime.MaxValue.Date);
                 MyCalendar.BlackoutDates.Add(c2);
             }
             catch { }
@@ -537,7 +534,7 @@ namespace E_Atttendance_2
                 {
                     FileStream f = new FileStream(saveDialog.FileName, FileMode.Create);
                     StreamWriter myHand = new StreamWriter(f);
-                    Member m = (Member)lstMemAtt.Items.GetItemAt(0);
+                    Member m;
                     myHand.WriteLine("******************************************************************************");
                     myHand.WriteLine("Attendance record for " + calendarSelected.ToShortDateString());
                     myHand.WriteLine();
