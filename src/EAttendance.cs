@@ -672,7 +672,7 @@ namespace E_Atttendance_2
 
             var Vls = from c in tocheck where ((c.Name == SV) && (c.Attribute(SValue).Value == Code)) select c;
 
-            foreach (XElement ability in Vls)
+            foreach (XElement match in Vls)
                 count++;
             if (count > 1)
             {
