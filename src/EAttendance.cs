@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using System.IO;
 using System.Security.Cryptography;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
 
 namespace E_Atttendance_2
 {
@@ -103,6 +105,8 @@ namespace E_Atttendance_2
         private void MyTimer_Tick(object sender, EventArgs e)
         {
             Noww = DateTime.Now;
+            if (prelimStatus != -1)
+                return;
             if (CurrentOngoing)
             {
                 LateRem = ShoLateTime - DateTime.Now;
@@ -136,7 +140,18 @@ namespace E_Atttendance_2
                 Status = prelimStatus;
                 if (currentWork.IsCompleted)
                 {
-                    PrevStatLbl = "Prev " + preStatlbl;
+                    try
+                    {
+                        Delegate work = (Delegate)((AsyncResult)currentWork).AsyncDelegate;
+                        work.GetType().GetMethod("EndInvoke").Invoke(work, new object[] { currentWork });
+                        PrevStatLbl = "Prev " + preStatlbl;
+                    }
+                    catch (TargetInvocationException S)
+                    {
+                        PrevStatLbl = "Prev " + CurrStatLbl + " Failed";
+                        Warning = S.InnerException.Message;
+                        warningCount = 0;
+                    }
                     CurrStatLbl = "Ready";
                     ProgBarVisible = Visibility.Hidden;
                     prelimStatus = -1;
@@ -1516,51 +1531,51 @@ namespace E_Atttendance_2
 
         private void lenAddNxtAtt(int MemLag, string OutFileName)
         {
-            FileStream file = new FileStream(OutFileName, FileMode.Create);
-            StreamWriter writer = new StreamWriter(file);
-
-            writer.WriteLine("Attendance created on this day " + DateTime.Now.Date.ToLongDateString() + " @ " + DateTime.Now.ToLongTimeString());
-            writer.WriteLine("*********************************************************************************************************************************");
-            writer.WriteLine("Attendance " + DayCount);
-            writer.Write(SPassword + " ");
-
-            string prt = GenNewVCode(passlen);
-            writer.WriteLine(ToBase(prt));
-            writer.WriteLine();
-            writer.WriteLine();
-            prelimStatus = Convert.ToInt32((0.05) * progBarLen);
-            int code_len = 5; //code_len should be more than 2 i.e the 62^2
-            XAttribute password = new XAttribute(SPassword, prt);
-            XAttribute created = new XAttribute(SCreated, DateTime.Now);
-            XAttribute DKey = new XAttribute(SDkey, DayCount);
-            XAttribute comments = new XAttribute(SComments, "");
-            XAttribute modified = new XAttribute(SLastModified, DateTime.Now);
-
-            XElement day;
-            day = new XElement(SDay, password, created, DKey, comments, modified);
-            XElement theirDay = docChildren(SNextAtt);
-            int MCount = MembersCount;
-
-            if (!theirDay.HasElements)
+            using (FileStream file = new FileStream(OutFileName, FileMode.Create))
+            using (StreamWriter writer = new StreamWriter(file))
             {
-                theirDay.Add(day); docElement.SetAttributeValue(SDayCount, DayCount + 1);
-            }
-            else
-            {
-                throw new Exception("You cannot create a next Attendance if you have not used the previous");
-            }
+                writer.WriteLine("Attendance created on this day " + DateTime.Now.Date.ToLongDateString() + " @ " + DateTime.Now.ToLongTimeString());
+                writer.WriteLine("*********************************************************************************************************************************");
+                writer.WriteLine("Attendance " + DayCount);
+                writer.Write(SPassword + " ");
+
+                string prt = GenNewVCode(passlen);
+                writer.WriteLine(ToBase(prt));
+                writer.WriteLine();
+                writer.WriteLine();
+                prelimStatus = Convert.ToInt32((0.05) * progBarLen);
+                int code_len = 5; //code_len should be more than 2 i.e the 62^2
+                XAttribute password = new XAttribute(SPassword, prt);
+                XAttribute created = new XAttribute(SCreated, DateTime.Now);
+                XAttribute DKey = new XAttribute(SDkey, DayCount);
+                XAttribute comments = new XAttribute(SComments, "");
+                XAttribute modified = new XAttribute(SLastModified, DateTime.Now);
+
+                XElement day;
+                day = new XElement(SDay, password, created, DKey, comments, modified);
+                XElement theirDay = docChildren(SNextAtt);
+                int MCount = MembersCount;
+
+                if (!theirDay.HasElements)
+                {
+                    theirDay.Add(day); docElement.SetAttributeValue(SDayCount, DayCount + 1);
+                }
+                else
+                {
+                    throw new Exception("You cannot create a next Attendance if you have not used the previous");
+                }
             
-            prelimStatus = Convert.ToInt32((0.1) * progBarLen);
-            for (int i = 0; i < (MemLag+MembersCount); i++)
-            {
-                prt = GenNewVCode(code_len);
-                theirDay = new XElement(SV, new XAttribute(SValue, prt));
-                day.Add(theirDay);
-                writer.WriteLine(i + ".) ------ " + prt);
-                prelimStatus = Convert.ToInt32(((0.1) * progBarLen) + ((i + 1) / (MemLag + MCount)) * (progBarLen) * 9 / 10.0);
+                prelimStatus = Convert.ToInt32((0.1) * progBarLen);
+                for (int i = 0; i < (MemLag+MembersCount); i++)
+                {
+                    prt = GenNewVCode(code_len);
+                    theirDay = new XElement(SV, new XAttribute(SValue, prt));
+                    day.Add(theirDay);
+                    writer.WriteLine(i + ".) ------ " + prt);
+                    prelimStatus = Convert.ToInt32(((0.1) * progBarLen) + ((i + 1.0) / (MemLag + MCount)) * (progBarLen) * 9 / 10.0);
+                }
+                save();
             }
-            save();
-            writer.Close();
             preStatlbl = "Next Attendance Created";
             prelimStatus = progBarLen;
         }
